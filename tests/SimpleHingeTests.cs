@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using DalteNo;
 using FistVR;
 using UnityEngine;
 using Xunit;

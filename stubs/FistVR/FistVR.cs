@@ -96,7 +96,7 @@ namespace FistVR
         /// <summary>
         /// Gives up the round in the chamber, which leaves it empty.
         /// </summary>
-        public void EjectRound(Vector3 EjectionPosition, Vector3 EjectionVelocity, Vector3 EjectionAngularVelocity, bool ForceCaseLessEject)
+        public void EjectRound(Vector3 position, Vector3 velocity, Vector3 angularVelocity, bool forceCaselessEject)
         {
             IsFull = false;
             IsSpent = false;
