@@ -97,9 +97,9 @@ namespace DalteNo.Tests
             check(State.Closed);
         }
 
-        private int Sounds()
+        private int Sounds(string kind = "NPCVoice")
         {
-            return console.ToString().Split("NPCVoice").Length - 1;
+            return console.ToString().Split(kind).Length - 1;
         }
 
         [Fact]
@@ -331,7 +331,7 @@ namespace DalteNo.Tests
             Assert.True(chamber.IsFull);
             Open(h);
             Assert.Equal(stays, chamber.IsFull);
-            Assert.Equal(stays ? 0 : 1, console.ToString().Split("Eject").Length - 1);
+            Assert.Equal(stays ? 0 : 1, Sounds("Eject"));
         }
 
         [Theory]
