@@ -383,7 +383,7 @@ namespace DalteNo
             // move roughly along SlapPoint.forward, and be fast enough.
             if (m_hingeState == Flaregun.HingeState.Open && IsSlappable)
             {
-                if (IsSlappable && Gun.IsHeld)
+                if (IsSlappable && Gun != null && Gun.IsHeld)
                 {
                     FVRViveHand HandToUse = Gun.m_hand.OtherHand;
                     float distance = Vector3.Distance(SlapPoint.position, HandToUse.Input.Pos);

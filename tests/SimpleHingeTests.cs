@@ -274,7 +274,7 @@ namespace DalteNo.Tests
         [Fact]
         public void MeleeHandDrivesTheHinge()
         {
-            SimpleHinge h = Build(null, x => x.Melee = Held(new FVRMeleeWeapon()));
+            SimpleHinge h = Build(null, x => { x.Melee = Held(new FVRMeleeWeapon()); x.IsSlappable = true; x.SlapPoint = new Transform(); });
             Flick(h, 20f);
             Assert.Equal(State.Opening, h.m_hingeState);
             Frames(h, 60);
