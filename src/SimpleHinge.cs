@@ -276,7 +276,7 @@ namespace DalteNo
 
             if (HandToRead != null)
             {
-                float num = 0f;
+                float angularSpeed = 0f;
 
                 // Angular velocity is converted into this transform's local space and the
                 // component along HingeAxis is taken, so a flick is measured about the hinge's own
@@ -284,13 +284,13 @@ namespace DalteNo
                 switch (HingeAxis)
                 {
                     case Axis.X:
-                        num = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).x;
+                        angularSpeed = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).x;
                         break;
                     case Axis.Y:
-                        num = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).y;
+                        angularSpeed = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).y;
                         break;
                     case Axis.Z:
-                        num = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).z;
+                        angularSpeed = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).z;
                         break;
                 }
 
@@ -298,7 +298,7 @@ namespace DalteNo
                 // A flick must exceed 15 in either direction; anything smaller in magnitude does
                 // nothing. Unlatch acts only from Closed and Latch only from Open, so a flick
                 // during motion, or one that asks for the state already held, is ignored.
-                if (num > 15f && CanFlick)
+                if (angularSpeed > 15f && CanFlick)
                 {
                     // With OnlyFlicksOpen set, the closing direction does nothing, which leaves
                     // buttons and slaps as the only ways to close.
@@ -314,7 +314,7 @@ namespace DalteNo
                         }
                     }
                 }
-                else if (num < -15f && CanFlick)
+                else if (angularSpeed < -15f && CanFlick)
                 {
                     if (!IsNegative)
                     {
@@ -327,7 +327,7 @@ namespace DalteNo
                         Unlatch();
                 }
 
-                bool flag = false;
+                bool buttonPressed = false;
 
                 // Only the press frame counts (ButtonDown and TouchpadDown), so holding a button
                 // or the pad toggles once. Streamlined mode uses the face button chosen by
@@ -336,7 +336,7 @@ namespace DalteNo
                 {
                     if ((HandToRead.Input.BYButtonDown && ButtonStreamlined == StreamlinedButton.BY) || (HandToRead.Input.AXButtonDown && ButtonStreamlined == StreamlinedButton.AX))
                     {
-                        flag = true;
+                        buttonPressed = true;
                     }
                 }
                 else if (HandToRead.Input.TouchpadDown && HasInput)
@@ -358,7 +358,7 @@ namespace DalteNo
 
                 // If a flick already started motion this frame, the toggle finds Opening or
                 // Closing and does nothing.
-                if (flag)
+                if (buttonPressed)
                 {
                     ToggleLatchState();
                 }
@@ -586,20 +586,20 @@ namespace DalteNo
             switch (interp)
             {
                 case InterpStyle.Translate:
-                    var v2 = t.localPosition;
+                    var position = t.localPosition;
                     switch (axis)
                     {
                         case Axis.X:
-                            v2.x = val;
+                            position.x = val;
                             break;
                         case Axis.Y:
-                            v2.y = val;
+                            position.y = val;
                             break;
                         case Axis.Z:
-                            v2.z = val;
+                            position.z = val;
                             break;
                     }
-                    t.localPosition = v2;
+                    t.localPosition = position;
                     break;
 
                 case InterpStyle.Rotation:
