@@ -284,13 +284,13 @@ namespace DalteNo
                 switch (HingeAxis)
                 {
                     case Axis.X:
-                        angularSpeed = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).x;
+                        angularSpeed = transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).x;
                         break;
                     case Axis.Y:
-                        angularSpeed = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).y;
+                        angularSpeed = transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).y;
                         break;
                     case Axis.Z:
-                        angularSpeed = base.transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).z;
+                        angularSpeed = transform.InverseTransformDirection(HandToRead.Input.VelAngularWorld).z;
                         break;
                 }
 
@@ -557,7 +557,7 @@ namespace DalteNo
                 // Progress restarts at 0 so Update animates from the closed angle.
                 m_hingeState = Flaregun.HingeState.Opening;
                 m_hingeLerp = 0f;
-                SM.PlayCoreSound(FVRPooledAudioType.NPCVoice, HingeOpenSound, base.transform.position);
+                SM.PlayCoreSound(FVRPooledAudioType.NPCVoice, HingeOpenSound, transform.position);
             }
         }
 
@@ -571,7 +571,7 @@ namespace DalteNo
             {
                 m_hingeState = Flaregun.HingeState.Closing;
                 m_hingeLerp = 1f;
-                SM.PlayCoreSound(FVRPooledAudioType.NPCVoice, HingeCloseSound, base.transform.position);
+                SM.PlayCoreSound(FVRPooledAudioType.NPCVoice, HingeCloseSound, transform.position);
             }
         }
 
